@@ -277,7 +277,7 @@ namespace LanmeLio.Upgrade {
                 first = false;
             }
             if (v.Steps.Any(x => x.Area == "win11"))
-                verdict.AddAction("Windows 11 guide", first ? ButtonKind.Primary : ButtonKind.Subtle, "\uE8E5", () => Open(Advisor.GuideUrl()));
+                verdict.AddAction("Windows 11 guide", first ? ButtonKind.Primary : ButtonKind.Link, "\uE8E5", () => Open(Advisor.GuideUrl()));
         }
 
         void RenderStats(Analysis a) {

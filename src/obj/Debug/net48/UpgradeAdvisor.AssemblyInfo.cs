@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("UpgradeAdvisor")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+5617023de265d6d6d6ad3c80616036b0b54273e2")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+cf43c300094760ab6980e61873c53f7cafe03dce")]
 [assembly: System.Reflection.AssemblyProductAttribute("UpgradeAdvisor")]
 [assembly: System.Reflection.AssemblyTitleAttribute("UpgradeAdvisor")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
