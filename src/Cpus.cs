@@ -77,8 +77,9 @@ namespace LanmeLio.Upgrade
         private static void ParseIntel(string n, CpuFacts f)
         {
             // Core Ultra keeps the three-digit suffix (Ultra 7 155H, Ultra 5 125U),
-            // so it is told apart from classic Core before the model match runs.
-            Match m = Regex.Match(n, @"core\s+ultra\s+[3579]\s+(\d)\d{2}");
+            // so it is told apart from classic Core before the model match runs. Windows writes
+            // "Core(TM) Ultra", so the "(tm)" may stand between the two words.
+            Match m = Regex.Match(n, @"core(?:\(tm\))?\s+ultra\s+[3579]\s+(\d)\d{2}");
             if (m.Success)
             {
                 // Group 1 is the first digit of the model: "core ultra 7 155h" gives Series 1.
@@ -135,7 +136,7 @@ namespace LanmeLio.Upgrade
             }
 
             // "Core 3 100U" / "Core 7 150U" style names.
-            m = Regex.Match(n, @"\bcore\s+([357])\s+(\d)\d{2}[a-z]*\b");
+            m = Regex.Match(n, @"\bcore(?:\(tm\))?\s+([357])\s+(\d)\d{2}[a-z]*\b");
             if (m.Success)
             {
                 // Group 2 is the first digit of the model: "core 7 150u" gives Series 1.
@@ -167,8 +168,9 @@ namespace LanmeLio.Upgrade
                 return;
             }
 
-            // Bare "Core i7 160" style names that omit the dash.
-            if (Regex.IsMatch(n, @"\bi[3579]\s+[a-z]?\s*\d{3}\b"))
+            // Bare "Core i7 160" style names that omit the dash, also as Windows writes them:
+            // "Core(TM) i7 CPU 920".
+            if (Regex.IsMatch(n, @"\bi[3579]\s+(?:cpu\s+)?[a-z]?\s*\d{3}\b"))
             {
                 // A three-digit model with no dash is treated as 1st gen.
                 f.Generation = 1;

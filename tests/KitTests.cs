@@ -40,6 +40,8 @@ namespace LanmeLio.Upgrade.Tests
         [Theory]
         [InlineData("Dell Inc.", "Latitude 5500", "Dell Latitude 5500")]
         [InlineData("Hewlett-Packard", "HP EliteBook 840 G3", "HP EliteBook 840 G3")]
+        [InlineData("Dell Inc.", "Dell Inc. OptiPlex 7050", "Dell OptiPlex 7050")]
+        [InlineData("HP", "HP", "HP")]
         [InlineData("LENOVO", "To be filled by O.E.M.", "Lenovo")]
         [InlineData("System manufacturer", "Surface Pro", "Surface Pro")]
         public void DisplayNameNamesTheMakerOnce(string manufacturer, string model, string expected)
@@ -81,6 +83,7 @@ namespace LanmeLio.Upgrade.Tests
         [InlineData(8401190912L, true, "7.8 GB")]
         [InlineData(2000000000000L, false, "2 TB")]
         [InlineData(999L, false, "999 B")]
+        [InlineData(999999999999L, false, "1 TB")]
         public void SizesScaleWithOneDecimalUnderTen(long bytes, bool memory, string expected)
         {
             Assert.Equal(expected, memory ? Fmt.Memory(bytes) : Fmt.Bytes(bytes));

@@ -22,7 +22,8 @@ namespace LanmeLio.Kit
             string[] units = { "B", "KB", "MB", "GB", "TB", "PB" };
             double v = bytes;
             int u = 0;
-            while (Math.Abs(v) >= step && u < units.Length - 1) { v /= step; u++; }
+            // Rounding can reach the next unit: 999.6 GB shows as 1 TB.
+            while (Math.Abs(Math.Round(v, Math.Abs(v) < 10 ? 1 : 0)) >= step && u < units.Length - 1) { v /= step; u++; }
             return v.ToString(Math.Abs(v) < 10 ? "0.#" : "0", CultureInfo.InvariantCulture) + " " + units[u];
         }
     }

@@ -87,7 +87,7 @@ namespace LanmeLio.Kit
             {
                 string model = Useful(Model);
                 if (model == null) return null;
-                foreach (string name in new[] { Maker, Useful(Manufacturer) })
+                foreach (string name in new[] { Useful(Manufacturer), Maker })
                     if (name != null && model.Length > name.Length + 1
                         && model.StartsWith(name + " ", StringComparison.OrdinalIgnoreCase))
                         return model.Substring(name.Length + 1).Trim();
@@ -101,7 +101,7 @@ namespace LanmeLio.Kit
             get
             {
                 string maker = Maker, model = FriendlyModel;
-                if (model == null) return maker;
+                if (model == null || string.Equals(model, maker, StringComparison.OrdinalIgnoreCase)) return maker;
                 return maker != null ? maker + " " + model : model;
             }
         }
