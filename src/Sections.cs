@@ -122,7 +122,7 @@ namespace LanmeLio.Upgrade
             int y = Pad + TitleHeight;
             // Stacking leaves an S(44) gap under the section; PaintContent draws the divider
             // halfway through it at S(22).
-            if (section != null && !TwoColumns(width) && recs.Count > 0)
+            if (section != null && !TwoColumns(width) && (recs.Count > 0 || notes.Count > 0))
             {
                 y += SectionHeight(sw) + T.S(44);
             }
@@ -202,8 +202,9 @@ namespace LanmeLio.Upgrade
             {
                 return Pad + TitleHeight + Math.Max(SectionHeight(sw), plan) + Pad;
             }
-            // With no recs there is no plan, so the height is just the full-width section.
-            if (recs.Count == 0)
+            // With no recs and no notes there is no plan, so the height is just the full-width
+            // section.
+            if (recs.Count == 0 && notes.Count == 0)
             {
                 return Pad + TitleHeight + SectionHeight(sw) + Pad;
             }
@@ -247,7 +248,7 @@ namespace LanmeLio.Upgrade
                         // The vertical rule is centred in the S(44) gutter between the columns.
                         g.DrawLine(rule, px - T.S(22), top, px - T.S(22), Height - Pad);
                     }
-                    else if (recs.Count > 0)
+                    else if (recs.Count > 0 || notes.Count > 0)
                     {
                         // The horizontal rule sits halfway between the section and the plan that
                         // PlanTop places below it.

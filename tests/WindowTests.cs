@@ -66,6 +66,17 @@ public class WindowTests : IDisposable
     }
 
     [Fact]
+    public void TopicCardWithNotesButNoRecsPutsTheNotesUnderTheSection()
+    {
+        TopicCard card = new TopicCard(w.T, "Storage");
+        DrivesSection drives = new DrivesSection(null, new[] { new KvRow("Free", "23 GB", Tone.Neutral) }, "Windows didn't report any drives.");
+        card.SetContent(drives, null, null);
+        int bare = card.MeasureHeight(w.T.S(1000));
+        card.SetContent(drives, null, new[] { "Windows' storage service didn't answer." });
+        Assert.True(card.MeasureHeight(w.T.S(1000)) > bare + w.T.S(44));
+    }
+
+    [Fact]
     public void NextDemoCyclesThroughTheThreeDemos()
     {
         Open(() => Showing("Dell"));
