@@ -127,7 +127,7 @@ namespace LanmeLio.Upgrade
         public Rec()
         {
             Chips = new List<KeyValuePair<string, Tone>>();
-            ActionGlyph = "\uE7BF";
+            ActionGlyph = Glyphs.Cart;
             Tone = Tone.Info;
         }
 

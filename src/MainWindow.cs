@@ -33,9 +33,9 @@ namespace LanmeLio.Upgrade {
             InitialSize = new Size(1240, 860);
             MinimumWindowSize = new Size(820, 600);
 
-            demoButton = AddHeaderButton("Show demo", "\uE768", ButtonKind.Secondary, "See the results for sample PCs", NextDemo);
-            copyButton = AddHeaderButton("Copy summary", "\uE8C8", ButtonKind.Secondary, "Copy a plain-text summary (Ctrl+Shift+C)", CopySummary);
-            scanButton = AddHeaderButton("Rescan", "\uE72C", ButtonKind.Secondary, "Check this PC again (F5)", ScanPc);
+            demoButton = AddHeaderButton("Show demo", Glyphs.Play, ButtonKind.Secondary, "See the results for sample PCs", NextDemo);
+            copyButton = AddHeaderButton("Copy summary", Glyphs.Copy, ButtonKind.Secondary, "Copy a plain-text summary (Ctrl+Shift+C)", CopySummary);
+            scanButton = AddHeaderButton("Rescan", Glyphs.Refresh, ButtonKind.Secondary, "Check this PC again (F5)", ScanPc);
             AddStandardButtons("/apps/upgrade-advisor");
 
             demoNotice = new NoticeCard(T);
@@ -134,8 +134,8 @@ namespace LanmeLio.Upgrade {
                 KitProgram.LogError(ex);
                 SetSubtitle("Something went wrong");
                 MessageCard card = ShowMessage(Tone.Bad, "Couldn't read this PC", ex.Message);
-                card.AddAction("Try again", ButtonKind.Primary, "\uE72C", ScanPc);
-                card.AddAction("Show demo", ButtonKind.Secondary, "\uE768", () => ShowDemo(1));
+                card.AddAction("Try again", ButtonKind.Primary, Glyphs.Refresh, ScanPc);
+                card.AddAction("Show demo", ButtonKind.Secondary, Glyphs.Play, () => ShowDemo(1));
             });
         }
 
@@ -260,9 +260,9 @@ namespace LanmeLio.Upgrade {
             // When a replacement is suggested, only the Windows 11 and model links are offered,
             // with no part buttons.
             if (v.ConsiderNew) {
-                verdict.AddAction("Windows 11 options", ButtonKind.Primary, "\uE8E5", () => Open(Advisor.GuideUrl()));
+                verdict.AddAction("Windows 11 options", ButtonKind.Primary, Glyphs.Open, () => Open(Advisor.GuideUrl()));
                 if (a.Snap.Machine.FriendlyModel != null)
-                    verdict.AddAction("Your model on lanmelio.com", ButtonKind.Secondary, "\uE774",
+                    verdict.AddAction("Your model on lanmelio.com", ButtonKind.Secondary, Glyphs.Globe,
                         () => Open(SiteLinks.Go("laptop", Advisor.MachineParams(a))));
                 return;
             }
@@ -273,11 +273,11 @@ namespace LanmeLio.Upgrade {
             foreach (Rec step in v.Steps.Where(x => x.Url != null && (x.Area == "ram" || x.Area == "ssd")).Take(2)) {
                 string label = step.Area == "ram" ? "Find compatible RAM" : "See SSDs that fit";
                 Rec target = step;
-                verdict.AddAction(label, first ? ButtonKind.Primary : ButtonKind.Secondary, "\uE7BF", () => OpenRec(target));
+                verdict.AddAction(label, first ? ButtonKind.Primary : ButtonKind.Secondary, Glyphs.Cart, () => OpenRec(target));
                 first = false;
             }
             if (v.Steps.Any(x => x.Area == "win11"))
-                verdict.AddAction("Windows 11 guide", first ? ButtonKind.Primary : ButtonKind.Link, "\uE8E5", () => Open(Advisor.GuideUrl()));
+                verdict.AddAction("Windows 11 guide", first ? ButtonKind.Primary : ButtonKind.Link, Glyphs.Open, () => Open(Advisor.GuideUrl()));
         }
 
         void RenderStats(Analysis a) {
@@ -445,7 +445,7 @@ namespace LanmeLio.Upgrade {
                 if (check.Chip != null) item.Chip(check.Chip, check.ChipTone);
                 // A fix link appears only on fixable checks that are not already Good.
                 if (check.Fixable && check.Tone != Tone.Good)
-                    item.WithAction("How to fix", "\uE8E5", () => Open(Advisor.GuideUrl()));
+                    item.WithAction("How to fix", Glyphs.Open, () => Open(Advisor.GuideUrl()));
                 items.Add(item);
             }
             win11.TitleNote = w.OnWindows11 ? "Windows 11 installed" : w.StatusText;
