@@ -132,18 +132,18 @@ namespace LanmeLio.Upgrade {
             // and dropped. Anything else is returned trimmed in its original case.
             if (string.IsNullOrWhiteSpace(raw)) return null;
             string v = raw.Trim();
-            string U = v.ToUpperInvariant();
-            if (U.StartsWith("80CE") || U.StartsWith("CE00") || U.Contains("SAMSUNG")) return "Samsung";
-            if (U.StartsWith("80AD") || U.StartsWith("AD00") || U.Contains("HYNIX")) return "SK hynix";
-            if (U.StartsWith("802C") || U.StartsWith("2C00") || U.Contains("MICRON")) return "Micron";
-            if (U.StartsWith("859B") || U.StartsWith("9B85") || U.Contains("CRUCIAL")) return "Crucial";
-            if (U.StartsWith("0198") || U.StartsWith("9801") || U.Contains("KINGSTON")) return "Kingston";
-            if (U.StartsWith("04CB") || U.StartsWith("CB04") || U.Contains("ADATA") || U.Contains("A-DATA")) return "ADATA";
-            if (U.StartsWith("029E") || U.StartsWith("9E02") || U.Contains("CORSAIR")) return "Corsair";
-            if (U.StartsWith("04CD") || U.StartsWith("CD04") || U.Contains("G.SKILL") || U.Contains("GSKILL")) return "G.Skill";
-            if (U.Contains("RAMAXEL") || U.StartsWith("0443")) return "Ramaxel";
-            if (U.Contains("UNKNOWN") || U.Contains("UNDEFINED") || U.StartsWith("MANUFACTURER")) return null;
-            if (System.Text.RegularExpressions.Regex.IsMatch(U, @"^(0X)?[0-9A-F ]+$")) return null;
+            string upper = v.ToUpperInvariant();
+            if (upper.StartsWith("80CE") || upper.StartsWith("CE00") || upper.Contains("SAMSUNG")) return "Samsung";
+            if (upper.StartsWith("80AD") || upper.StartsWith("AD00") || upper.Contains("HYNIX")) return "SK hynix";
+            if (upper.StartsWith("802C") || upper.StartsWith("2C00") || upper.Contains("MICRON")) return "Micron";
+            if (upper.StartsWith("859B") || upper.StartsWith("9B85") || upper.Contains("CRUCIAL")) return "Crucial";
+            if (upper.StartsWith("0198") || upper.StartsWith("9801") || upper.Contains("KINGSTON")) return "Kingston";
+            if (upper.StartsWith("04CB") || upper.StartsWith("CB04") || upper.Contains("ADATA") || upper.Contains("A-DATA")) return "ADATA";
+            if (upper.StartsWith("029E") || upper.StartsWith("9E02") || upper.Contains("CORSAIR")) return "Corsair";
+            if (upper.StartsWith("04CD") || upper.StartsWith("CD04") || upper.Contains("G.SKILL") || upper.Contains("GSKILL")) return "G.Skill";
+            if (upper.Contains("RAMAXEL") || upper.StartsWith("0443")) return "Ramaxel";
+            if (upper.Contains("UNKNOWN") || upper.Contains("UNDEFINED") || upper.StartsWith("MANUFACTURER")) return null;
+            if (System.Text.RegularExpressions.Regex.IsMatch(upper, @"^(0X)?[0-9A-F ]+$")) return null;
             return v;
         }
 
@@ -161,28 +161,28 @@ namespace LanmeLio.Upgrade {
 
         static RamFacts AnalyzeRam(Snapshot s, Analysis a) {
             var r = new RamFacts();
-            var medical = s.Modules;
-            r.ModuleCount = medical.Count;
+            var modules = s.Modules;
+            r.ModuleCount = modules.Count;
             // With no module list, the total falls back to what Windows reports for the whole
             // machine.
-            r.TotalBytes = medical.Count > 0 ? medical.Sum(m => m.Bytes) : s.Machine.TotalRamBytes;
+            r.TotalBytes = modules.Count > 0 ? modules.Sum(m => m.Bytes) : s.Machine.TotalRamBytes;
             r.TotalGb = (int)Math.Round(r.TotalBytes / GiB);
             // A slot count below the number of modules found is treated as unreported (0), like a
             // missing one. FreeSlots and the plans then assume no free slots.
-            r.Slots = s.Slots >= medical.Count && s.Slots > 0 ? s.Slots : 0;
+            r.Slots = s.Slots >= modules.Count && s.Slots > 0 ? s.Slots : 0;
             r.MaxGb = (int)Math.Round(s.MaxBytes / GiB);
             // A maximum below what's already installed, or above 16384 GB, is treated as
             // unreported.
             if (r.MaxGb < r.TotalGb || r.MaxGb > 16384) r.MaxGb = 0;
 
-            foreach (var m in medical) {
-                var tt = TypeOf(m);
+            foreach (var m in modules) {
+                var type = TypeOf(m);
                 // The first module whose type can be read sets the type for all of them.
-                if (tt != null) { r.Type = tt; break; }
+                if (type != null) { r.Type = type; break; }
             }
             // Rated speed is the higher of each module's two speed fields, across all modules.
-            int maxSpeed = medical.Count > 0 ? medical.Max(m => Math.Max(m.Speed, m.ConfiguredSpeed)) : 0;
-            if (r.Type == null && medical.Count > 0) {
+            int maxSpeed = modules.Count > 0 ? modules.Max(m => Math.Max(m.Speed, m.ConfiguredSpeed)) : 0;
+            if (r.Type == null && modules.Count > 0) {
                 r.TypeGuessed = true;     // clock speed alone can't tell LPDDR3 from DDR3
                 // Speeds under 800 leave the type null.
                 r.Type = maxSpeed >= 4400 ? "DDR5" : maxSpeed >= 2133 ? "DDR4" : maxSpeed >= 800 ? "DDR3" : null;
@@ -190,13 +190,13 @@ namespace LanmeLio.Upgrade {
             bool lp = r.Type != null && r.Type.StartsWith("LP", StringComparison.Ordinal);
             // Every module of an LPDDR type counts as soldered. Otherwise a module is soldered
             // when its locator or bank text says so or its form factor is a chip package.
-            var soldered = medical.Where(m => lp || OnboardLocator(m.Locator) || OnboardLocator(m.Bank) || IsChipForm(m.FormFactor)).ToList();
-            var removable = medical.Where(m => !soldered.Contains(m)).ToList();
+            var soldered = modules.Where(m => lp || OnboardLocator(m.Locator) || OnboardLocator(m.Bank) || IsChipForm(m.FormFactor)).ToList();
+            var removable = modules.Where(m => !soldered.Contains(m)).ToList();
             r.Removable.AddRange(removable);
             r.SolderedModules.AddRange(soldered);
             // All only when at least one module exists and every one is soldered. An empty list
             // gives None.
-            r.Soldered = medical.Count > 0 && soldered.Count == medical.Count ? SolderState.All : soldered.Count > 0 ? SolderState.Some : SolderState.None;
+            r.Soldered = modules.Count > 0 && soldered.Count == modules.Count ? SolderState.All : soldered.Count > 0 ? SolderState.Some : SolderState.None;
             r.SolderedGb = soldered.Sum(m => m.SizeGb);
 
             const int DIMM = 8, SODIMM = 12;
@@ -213,9 +213,9 @@ namespace LanmeLio.Upgrade {
             int rated = SnapSpeed(r.Type, maxSpeed);
             // Running speed prefers the configured speed and falls back to the rated field for
             // modules that report 0.
-            int configured = medical.Count > 0 ? medical.Max(m => m.ConfiguredSpeed > 0 ? m.ConfiguredSpeed : m.Speed) : 0;
+            int configured = modules.Count > 0 ? modules.Max(m => m.ConfiguredSpeed > 0 ? m.ConfiguredSpeed : m.Speed) : 0;
             int running = SnapSpeed(r.Type, configured);
-            int count = medical.Count;
+            int count = modules.Count;
             bool single = count == 1;
             r.SingleChannel = single;
             r.RatedSpeed = rated; r.RunningSpeed = running;
@@ -223,7 +223,7 @@ namespace LanmeLio.Upgrade {
             // filled.
             r.Channel = r.Soldered == SolderState.All ? "Soldered memory"
                 : single ? "Single-channel (one module)"
-                : count > 1 ? (medical.Select(m => m.SizeGb).Distinct().Count() == 1 ? "Dual-channel" : "Dual-channel, mixed sizes")
+                : count > 1 ? (modules.Select(m => m.SizeGb).Distinct().Count() == 1 ? "Dual-channel" : "Dual-channel, mixed sizes")
                 : null;
             // Counts every module, soldered ones included, against the slot count. It is 0 when
             // slots are unreported.
@@ -275,10 +275,10 @@ namespace LanmeLio.Upgrade {
                 // when the limit is 4 GB or less.
                 if (size > limit || (size < 4 && limit > 4)) continue;   // sub-4 only for DDR2-era systems
                 for (int added = 1; added <= freeSlots; added++) {
-                    int final_ = current + added * size;
+                    int final = current + added * size;
                     // A plan must reach the target and, when a firmware cap is known, stay within
                     // it. A cap of 0 means unreported and allows any total.
-                    if (final_ < target || (cap > 0 && final_ > cap)) continue;
+                    if (final < target || (cap > 0 && final > cap)) continue;
                     var stack = new List<int>(removableSizes);
                     // Soldered memory counts as one more stick when judging symmetry and pairing,
                     // so 8 GB soldered plus one 8 GB module counts as a matched pair.
@@ -288,25 +288,25 @@ namespace LanmeLio.Upgrade {
                     // Boards with fewer than two slots can't pair modules, so they never get the
                     // odd-count penalty.
                     bool even = stack.Count % 2 == 0 || totalSlots < 2;
-                    consider(new Plan { Add = true, Count = added, Size = size, Final = final_,
+                    consider(new Plan { Add = true, Count = added, Size = size, Final = final,
                         Symmetric = symmetric,
-                        Cost = (final_ - target) * 2 + added + (symmetric ? 0 : 8) + (even ? 0 : 6) });
+                        Cost = (final - target) * 2 + added + (symmetric ? 0 : 8) + (even ? 0 : 6) });
                 }
                 if (removableSizes.Count == 0) continue;   // only soldered RAM: can't replace modules
                 foreach (int count in new[] { 1, 2, 4, 6, 8 }) {
                     if (count > slotsForRemovable) continue;
                     // A swap keeps only the soldered memory, so the new total is soldered + count
                     // × size, not current + count × size.
-                    int final_ = solderedGb + count * size;
-                    if (final_ < target || (cap > 0 && final_ > cap)) continue;
+                    int final = solderedGb + count * size;
+                    if (final < target || (cap > 0 && final > cap)) continue;
                     var stack = new List<int>();
                     if (solderedGb > 0) stack.Add(solderedGb);
                     for (int i = 0; i < count; i++) stack.Add(size);
                     bool symmetric = stack.Distinct().Count() == 1;
                     bool even = stack.Count % 2 == 0 || totalSlots < 2;
-                    consider(new Plan { Add = false, Count = count, Size = size, Final = final_,
+                    consider(new Plan { Add = false, Count = count, Size = size, Final = final,
                         Symmetric = symmetric,
-                        Cost = (final_ - target) * 2 + count + 5 + (symmetric ? 0 : 8) + (even ? 0 : 6) });
+                        Cost = (final - target) * 2 + count + 5 + (symmetric ? 0 : 8) + (even ? 0 : 6) });
                 }
             }
             // Null when no combination reaches the target within the slots, the per-module limit
@@ -314,12 +314,12 @@ namespace LanmeLio.Upgrade {
             return best;
         }
 
-        static Impact RamImpact(int current, int final_, bool singleNow) {
+        static Impact RamImpact(int current, int final, bool singleNow) {
             // Under 8 GB is always high impact. Reaching 16 GB from below is high with one module
             // and medium otherwise, and anything else under 32 GB is medium. Example: one 8 GB
             // module raised to 16 GB is High.
             if (current < 8) return Impact.High;
-            if (current < 16 && final_ >= 16) return singleNow ? Impact.High : Impact.Medium;
+            if (current < 16 && final >= 16) return singleNow ? Impact.High : Impact.Medium;
             if (current < 32) return Impact.Medium;
             return Impact.Low;
         }
@@ -340,7 +340,7 @@ namespace LanmeLio.Upgrade {
             return SiteLinks.Go("ram", p);
         }
 
-        public static System.Collections.Generic.Dictionary<string, string> MachineParams(Analysis a) {
+        public static Dictionary<string, string> MachineParams(Analysis a) {
             return SiteLinks.Machine(a.Snap.Machine);
         }
 
@@ -349,7 +349,7 @@ namespace LanmeLio.Upgrade {
             // The virtual machine, missing module list and all-soldered cases each add one record
             // and stop before any plan is made.
             if (a.IsVm) {
-                r.Options.Add(new Rec { Area = "ram", Tone = Tone.Info, Glyph = "\uE964",
+                r.Options.Add(new Rec { Area = "ram", Tone = Tone.Info, Glyph = UpgradeGlyphs.Ram,
                     Kicker = "Virtual machine · " + Gb(r.TotalGb),
                     Heading = "Memory is set in the virtual machine's settings",
                     Detail = "This Windows runs in a virtual machine, so its memory is assigned by the host. Give the VM more memory in the host's VM settings instead of buying RAM.",
@@ -394,7 +394,7 @@ namespace LanmeLio.Upgrade {
 
             var steps = new List<KeyValuePair<string, int>>();
             if (current >= wantComfy) {
-                var o = new Rec { Area = "ram", Tone = Tone.Good, Glyph = "\uE73E", Impact = Impact.None };
+                var o = new Rec { Area = "ram", Tone = Tone.Good, Glyph = Glyphs.CheckMark, Impact = Impact.None };
                 if (cap > 0 && current >= cap) {
                     o.Kicker = "Memory · " + Gb(current);
                     o.Heading = "Already at the maximum (" + Gb(cap) + ")";
@@ -413,7 +413,7 @@ namespace LanmeLio.Upgrade {
                 }
                 r.Options.Add(o);
             } else if (current >= wantModest) {
-                r.Options.Add(new Rec { Area = "ram", Tone = Tone.Good, Glyph = "\uE73E", Impact = Impact.None,
+                r.Options.Add(new Rec { Area = "ram", Tone = Tone.Good, Glyph = Glyphs.CheckMark, Impact = Impact.None,
                     Kicker = "Everyday use · " + Gb(wantModest) + "+", Heading = "You already have " + Gb(current),
                     Detail = "Plenty for browsing with many tabs, Office, video calls and light photo editing.",
                     Short = "Memory: " + Gb(current) + " is enough for everyday use" });
@@ -427,8 +427,8 @@ namespace LanmeLio.Upgrade {
                 int target = step.Value;
                 // A step above the cap is clamped to the cap and relabelled. A step that then sits
                 // at or below the installed memory is dropped.
-                bool belowCap = cap > 0 && target > cap;
-                if (belowCap) target = cap;
+                bool capped = cap > 0 && target > cap;
+                if (capped) target = cap;
                 if (target <= current) continue;
                 // The "keep your module and add one" alternative to a swap is offered in two
                 // cases: the everyday step, and heavy use once the modest target is met.
@@ -438,7 +438,7 @@ namespace LanmeLio.Upgrade {
                 var rec = new Rec { Area = "ram", Optional = step.Key != "Everyday use" };
                 var plan = FindPlan(target, current, sizes, r.SolderedGb, slotsForRemovable, r.FreeSlots, cap, limit,
                     r.Slots > 0 ? r.Slots : removable.Count);
-                rec.Kicker = (belowCap ? "Most this " + kind + " takes" : step.Key) + " · " + Gb(target);
+                rec.Kicker = (capped ? "Most this " + kind + " takes" : step.Key) + " · " + Gb(target);
                 if (plan == null) {
                     rec.Tone = Tone.Warn;
                     rec.Heading = "No standard upgrade reaches " + Gb(target);
@@ -449,7 +449,7 @@ namespace LanmeLio.Upgrade {
                 string spec = r.Spec(plan.Size);
                 rec.Impact = RamImpact(current, plan.Final, r.SingleChannel);
                 rec.Tone = Tone.Info;
-                rec.Glyph = "\uE964";
+                rec.Glyph = UpgradeGlyphs.Ram;
                 rec.ActionText = plan.Count > 1 ? "Find this RAM kit" : "Find this RAM";
                 rec.Url = RamUrl(a, r, plan.Size, plan.Count);
 
@@ -482,7 +482,7 @@ namespace LanmeLio.Upgrade {
                 int totalSticks = plan.Add ? sizes.Count + plan.Count : plan.Count;
                 if (totalSticks >= 4 && !a.IsPortable)
                     notes.Add("With four modules, some PCs run memory a step slower — normal and safe.");
-                if (belowCap) notes.Add(Gb(cap) + " is the most this " + kind + " supports, according to its firmware.");
+                if (capped) notes.Add(Gb(cap) + " is the most this " + kind + " supports, according to its firmware.");
                 else if (step.Key == "Everyday use") notes.Add(Gb(target) + " is comfortable for many browser tabs, Office, video calls and light photo editing.");
                 else if (step.Key == "Heavy use") notes.Add(Gb(target) + " suits photo and video editing, big spreadsheets, virtual machines and games.");
                 else notes.Add("Only worth it for many virtual machines, large video projects or 3D work.");
@@ -605,7 +605,7 @@ namespace LanmeLio.Upgrade {
             // The virtual disk and eMMC paths return before the backup suggestion and the
             // free-space tip.
             if (a.IsVm || IsVirtualDisk(sys)) {
-                f.Recs.Add(new Rec { Area = "ssd", Tone = Tone.Info, Glyph = "\uEDA2", Kicker = "Virtual disk",
+                f.Recs.Add(new Rec { Area = "ssd", Tone = Tone.Info, Glyph = Glyphs.HardDrive, Kicker = "Virtual disk",
                     Heading = "Storage is virtual on this PC",
                     Detail = "Windows runs on a virtual disk, so drive upgrades happen on the host computer." });
                 return f;
@@ -623,7 +623,7 @@ namespace LanmeLio.Upgrade {
             if (f.IsHdd) {
                 int tier = Tier(usedGb * 1.5, 1000);
                 bool nvme = hasNvmeSlot && !a.IsPortable;
-                var rec = new Rec { Area = "ssd", Impact = Impact.High, Tone = Tone.Info, Glyph = "\uEDA2" };
+                var rec = new Rec { Area = "ssd", Impact = Impact.High, Tone = Tone.Info, Glyph = Glyphs.HardDrive };
                 rec.Kicker = "Biggest speed-up · " + TierText(tier);
                 rec.Heading = nvme ? "Move Windows to a " + TierText(tier) + " NVMe SSD"
                     : a.IsPortable ? "Replace the hard drive with a " + TierText(tier) + " 2.5-inch SATA SSD"
@@ -655,7 +655,7 @@ namespace LanmeLio.Upgrade {
                 // Offers at least double the current size and 1.5× the space in use, with a 1 TB
                 // floor. A 256 GB drive with 200 GB used gives 512, which rounds up to 1000.
                 int tier = Tier(Math.Max(currentGb * 2, usedGb * 1.5), 1000);
-                var rec = new Rec { Area = "ssd", Glyph = "\uEDA2" };
+                var rec = new Rec { Area = "ssd", Glyph = Glyphs.HardDrive };
                 rec.Url = SiteLinks.Go("ssd", SiteLinks.With(MachineParams(a), "interface", iface, "form", form, "size", tier.ToString(C), "current", currentGb.ToString(C)));
                 string back = iface == "sata"
                     ? "Your drive uses SATA: pick a 2.5-inch SATA SSD, or an M.2 SATA one if the current drive is an M.2 stick."
@@ -671,7 +671,7 @@ namespace LanmeLio.Upgrade {
                     rec.ActionText = "See SSDs that fit";
                     rec.Short = rec.Heading + " (" + sysDrive + " is " + pct + "% full)";
                 } else {
-                    rec.Impact = Impact.None; rec.Tone = Tone.Good; rec.Glyph = "\uE73E"; rec.Optional = true;
+                    rec.Impact = Impact.None; rec.Tone = Tone.Good; rec.Glyph = Glyphs.CheckMark; rec.Optional = true;
                     rec.Kicker = "Storage · " + pct + "% full";
                     rec.Heading = f.IsSsd ? "Your SSD has room to spare" : "Your drive has room to spare";
                     rec.Detail = f.Label + " with " + Fmt.Bytes(f.Free) + " free — no storage upgrade needed. When you need more room, a " + TierText(tier) + " " + (iface == "sata" ? "SATA" : "NVMe") + " SSD is the next step.";
@@ -685,7 +685,7 @@ namespace LanmeLio.Upgrade {
             // The tip needs another volume with over 50 GB free and a system volume at least 80%
             // full.
             if (big != null && big.Free > 50e9 && f.UsedFraction >= 0.8)
-                f.Recs.Add(new Rec { Area = "tip", Impact = Impact.Free, Tone = Tone.Good, Glyph = "\uE8E5", Optional = true,
+                f.Recs.Add(new Rec { Area = "tip", Impact = Impact.Free, Tone = Tone.Good, Glyph = Glyphs.Open, Optional = true,
                     Kicker = "Free, right now", Heading = "Move big folders to " + big.Letter,
                     Detail = big.Letter + " has " + Fmt.Bytes(big.Free) + " free. Moving Downloads, videos or game libraries there frees space on " + sysDrive + " today, before any purchase.",
                     Short = "Free: move big folders to " + big.Letter + " (" + Fmt.Bytes(big.Free) + " free)" });
@@ -699,7 +699,7 @@ namespace LanmeLio.Upgrade {
             // At least 1.3× the used space, with a 400 GB base and a 500 GB floor. 100 GB used
             // gives 500, and 600 GB used gives 780, which rounds up to 1000.
             int tier = Tier(Math.Max(usedGb * 1.3, 400), 500);
-            var rec = new Rec { Area = "backup", Impact = Impact.Low, Tone = Tone.Info, Glyph = "\uE74E", Optional = true };
+            var rec = new Rec { Area = "backup", Impact = Impact.Low, Tone = Tone.Info, Glyph = Glyphs.Save, Optional = true };
             rec.Kicker = swapping ? "Before you swap drives" : "Keep a backup";
             rec.Heading = "Back up to a " + TierText(tier) + " external SSD";
             rec.Chip("Recommended", Tone.Info);
@@ -901,8 +901,8 @@ namespace LanmeLio.Upgrade {
             // No step for PCs already on Windows 11, not on Windows 10 (including an unknown
             // build), on LTSC/LTSB, or failing a requirement.
             if (w.OnWindows11 || !w.OnWindows10 || w.IsLtsc) return null;
-            var rec = new Rec { Area = "win11", Impact = Impact.Free, Tone = Tone.Good, Glyph = "\uEA18",
-                ActionGlyph = "\uE8E5", ActionText = "Windows 11 guide", Url = GuideUrl() };
+            var rec = new Rec { Area = "win11", Impact = Impact.Free, Tone = Tone.Good, Glyph = Glyphs.Shield,
+                ActionGlyph = Glyphs.Open, ActionText = "Windows 11 guide", Url = GuideUrl() };
             switch (w.Status) {
                 case Win11Status.Ready:
                     rec.Heading = "Upgrade to Windows 11 — this PC is ready"; break;
