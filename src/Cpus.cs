@@ -16,7 +16,7 @@ namespace LanmeLio.Upgrade
     /// </summary>
     internal static class Cpus
     {
-        private const RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+        private const RegexOptions IgnoreCaseInvariant = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
 
         /// <summary>Parses one processor. name may be null; arch is the CPU ARCHITECTURE code.</summary>
         public static CpuFacts Parse(string name, int arch)
@@ -357,23 +357,23 @@ namespace LanmeLio.Upgrade
             string s = name;
             // Trademark marks go first so later patterns see "Core" and "CPU" as plain words.
             // Worked: "Intel(R) Core(TM) i5-8365U CPU @ 1.60GHz" ends as "Core i5-8365U".
-            s = Regex.Replace(s, @"\((R|TM)\)", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"\((R|TM)\)", "", IgnoreCaseInvariant);
             s = Regex.Replace(s, @"\s*@.*$", "");                     // "@ 3.60GHz"
-            s = Regex.Replace(s, @"\s+(with|w/)\s+Radeon.*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"\s+(with|w/)\s+Radeon.*$", "", IgnoreCaseInvariant);
             // Must run before the bare "Processor" strip, or "Six-Core" would be left behind: "AMD
             // Ryzen 5 2600 Six-Core Processor" becomes "AMD Ryzen 5 2600" here.
-            s = Regex.Replace(s, @"\s+\S+-Core\s+Processor.*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"\s+Processor\s*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"\s+\S+-Core\s+Processor.*$", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"\s+Processor\s*$", "", IgnoreCaseInvariant);
             s = Regex.Replace(s, @"\s*,.*$", "");                     // "Intel Atom®, x5..."
             // Runs after the comma cut, so "A10-9600P RADEON R5, 10 COMPUTE CORES" loses both
             // tails.
-            s = Regex.Replace(s, @"\s+RADEON\s+R\d.*$", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"\bCPU\b", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"\s+RADEON\s+R\d.*$", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"\bCPU\b", "", IgnoreCaseInvariant);
             // The gen prefix is stripped before the vendor, since the vendor follows it: "12th Gen
             // Intel Core i7-12700" ends as "Core i7-12700".
-            s = Regex.Replace(s, @"^\d{1,2}th\s+Gen\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"^(Intel|AMD|Qualcomm)\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-            s = Regex.Replace(s, @"^Processor\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            s = Regex.Replace(s, @"^\d{1,2}th\s+Gen\s+", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"^(Intel|AMD|Qualcomm)\s+", "", IgnoreCaseInvariant);
+            s = Regex.Replace(s, @"^Processor\s+", "", IgnoreCaseInvariant);
             while (s.Contains("  ")) s = s.Replace("  ", " ");
             s = s.Trim();
 
