@@ -186,7 +186,7 @@ namespace LanmeLio.Upgrade
                 int ignored;
                 // An S(22) gap goes between blocks but not after the last one. This gap must match
                 // the spacing used in LayoutChildren and PaintContent.
-                h += Block(i, pw, out ignored) + (i < recs.Count - 1 ? T.S(22) : 0);
+                h += Block(i, pw, out ignored) + (i < recs.Count - 1 ? T.S(BlockGap) : 0);
             }
             // The S(18) spacer only appears when recs come before the notes.
             if (notes.Count > 0) h += (recs.Count > 0 ? T.S(18) : 0) + NotesHeight(pw);
@@ -218,7 +218,7 @@ namespace LanmeLio.Upgrade
             int y = PlanTop(Width);
             for (int i = 0; i < recs.Count; i++)
             {
-                int tcY, h = Block(i, pw, out tcY);
+                int buttonTop, h = Block(i, pw, out buttonTop);
                 FlatButton b = i < buttons.Count ? buttons[i] : null;
                 if (b != null)
                 {
@@ -227,9 +227,9 @@ namespace LanmeLio.Upgrade
                     b.BackColor = Surface;
                     // Buttons sit in the text column at the offset Block reported, which keeps
                     // them aligned with the painted text.
-                    b.Location = new Point(px + TextOffset, y + tcY);
+                    b.Location = new Point(px + TextOffset, y + buttonTop);
                 }
-                y += h + T.S(22);
+                y += h + T.S(BlockGap);
             }
         }
 
@@ -262,7 +262,7 @@ namespace LanmeLio.Upgrade
             for (int i = 0; i < recs.Count; i++)
             {
                 Rec r = recs[i];
-                int tcY, h = Block(i, pw, out tcY);
+                int buttonTop, h = Block(i, pw, out buttonTop);
                 Draw.GlyphIcon(g, T, r.Glyph, r.Tone,
                     new RectangleF(px, y + T.F(1), IconSize, IconSize));
                 int textX = px + TextOffset;
@@ -297,9 +297,9 @@ namespace LanmeLio.Upgrade
                     {
                         // Each divider starts at the text column rather than the icon, and is
                         // centred in the S(22) gap between blocks.
-                        g.DrawLine(tick, textX, y + T.S(22) / 2, px + pw, y + T.S(22) / 2);
+                        g.DrawLine(tick, textX, y + T.S(BlockGap) / 2, px + pw, y + T.S(BlockGap) / 2);
                     }
-                    y += T.S(22);
+                    y += T.S(BlockGap);
                 }
             }
             if (notes.Count > 0)
