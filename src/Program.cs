@@ -14,15 +14,13 @@ namespace LanmeLio.Upgrade
         {
             AppInfo.Init("LanmeLio Upgrade Advisor", "upgrade", "1.0");
             int profile = 0;
-            int profileValue;
-            string profileText;
             // --demo alone gives profile 1. --demo-profile can only raise it to 2 or 3; an
             // unparsable or out-of-range value leaves it at 1.
             if (KitProgram.HasFlag(args, "--demo"))
             {
                 profile = 1;
-                profileText = KitProgram.Option(args, "--demo-profile");
-                if (profileText != null && int.TryParse(profileText, NumberStyles.Integer, CultureInfo.InvariantCulture, out profileValue) && profileValue >= 1 && profileValue <= 3)
+                string profileText = KitProgram.Option(args, "--demo-profile");
+                if (profileText != null && int.TryParse(profileText, NumberStyles.Integer, CultureInfo.InvariantCulture, out int profileValue) && profileValue >= 1 && profileValue <= 3)
                 {
                     profile = profileValue;
                 }

@@ -85,9 +85,9 @@ namespace LanmeLio.Upgrade
                 Size hb = Ui.Measure(s.Big ?? "Empty", t.BodyBold), hl = Ui.Measure(s.Line ?? "", t.Small);
                 // Vertical start that centres the label and its line as one block, with S(2)
                 // between them.
-                int bx = r.Y + (r.Height - hb.Height - hl.Height - t.S(2)) / 2;
-                Ui.TextCentered(g, s.Big ?? "Empty", t.BodyBold, Palette.Muted, r.X + t.S(6), bx, r.Width - t.S(12));
-                Ui.TextCentered(g, s.Line, t.Small, Palette.Faint, r.X + t.S(6), bx + hb.Height + t.S(2), r.Width - t.S(12));
+                int labelY = r.Y + (r.Height - hb.Height - hl.Height - t.S(2)) / 2;
+                Ui.TextCentered(g, s.Big ?? "Empty", t.BodyBold, Palette.Muted, r.X + t.S(6), labelY, r.Width - t.S(12));
+                Ui.TextCentered(g, s.Line, t.Small, Palette.Faint, r.X + t.S(6), labelY + hb.Height + t.S(2), r.Width - t.S(12));
                 return;
             }
 
@@ -283,12 +283,12 @@ namespace LanmeLio.Upgrade
         public static void GlyphIcon(Graphics g, Theme t, string glyph, Tone tone, RectangleF icon)
         {
             // Neutral is shown as Info. The fallback below receives the caller's tone unchanged.
-            Tone tt = tone == Tone.Neutral ? Tone.Info : tone;
+            Tone shownTone = tone == Tone.Neutral ? Tone.Info : tone;
             if (string.IsNullOrEmpty(glyph) || t.Icons == null) { Ui.StatusIcon(g, tone, icon); return; }
 
-            Ui.Dot(g, Palette.Soft(tt), icon.X + icon.Width / 2f, icon.Y + icon.Height / 2f, icon.Width / 2f);
+            Ui.Dot(g, Palette.Soft(shownTone), icon.X + icon.Width / 2f, icon.Y + icon.Height / 2f, icon.Width / 2f);
             Size s = Ui.Measure(glyph, t.Icons);
-            Ui.TextAt(g, glyph, t.Icons, Palette.Ink(tt),
+            Ui.TextAt(g, glyph, t.Icons, Palette.Ink(shownTone),
                       (int)(icon.X + (icon.Width - s.Width) / 2f),
                       (int)(icon.Y + (icon.Height - s.Height) / 2f + t.F(1)));
         }
@@ -352,7 +352,7 @@ namespace LanmeLio.Upgrade
 
         /// <summary>Two columns only when there are steps and the card is wide enough; otherwise
         /// the layout falls back to stacked.</summary>
-        private bool TwoColumns(int width) { return steps.Count > 0 && !(width < T.S(860)); }
+        private bool TwoColumns(int width) { return steps.Count > 0 && width >= T.S(860); }
 
         private int LeftX { get { return Pad + T.S(8); } }
 
